@@ -10,8 +10,6 @@ public class ContentDesc : JMonoSingleton<ContentDesc> {
 	public DescDebug test;
 
 	public void Awake(){
-		// The JSON load finishes asynchronously and replaces desc after Init has already run on
-		// the old object, so the loaded campaign is not initialised here.
 		test.Do(desc);
 		desc.Init();
 	}
@@ -40,7 +38,15 @@ public class ContentDesc : JMonoSingleton<ContentDesc> {
 			JMonoSingleton<ContentDesc>.Instance.desc = JsonConvert.DeserializeObject<Campaign>(json);
 		}
 
+		/// <summary>
+		/// Fills the placeholders and writes a temporary icon where each content's icon is loaded from.
+		/// </summary>
 		void Generate(Campaign desc){
+			desc.Init();
+			foreach (var productLine in desc.productLineList)
+				foreach (var theme in productLine.themeList)
+					foreach (var content in theme.contentList)
+						CreateTmpImage("$data/" + content.iconPath);
 		}
 
 		private void CreateTmpImage(string path){

@@ -70,7 +70,7 @@ public class SlideShowController : FadeController
 
 		// A lone video or 360 slide skips the gallery and opens its player directly; a lone image
 		// still appears as a slide.
-		if (!SingleSlide || _content.slideList[0].type == Slide.Style.image)
+		if (!SingleSlide || _content.slideList[0].type == Slide.Style.img)
 		{
 			for (int i = 0; i < _content.slideList.Count; ++i)
 			{

@@ -23,10 +23,7 @@ public class VideoIntroController : MonoBehaviour {
             _video.m_bAutoPlay = true;
             _video.m_bLoop = true;
             _video.m_TargetMaterial = new GameObject[] { img.gameObject };
-            // videoPath is overwritten with its resolved URL, so the resolved string is used again
-            // if the player is built a second time.
-            videoPath = "file://" + AssetLocator.ResolvePath(videoPath);
-            _video.Load(videoPath);
+            _video.Load("file://" + AssetLocator.ResolvePath(videoPath));
         }
 	}
 
