@@ -58,8 +58,10 @@ namespace Tests
             Assert.Equal(1f, Kiosk.Find<CanvasGroup>("Theme_1_2").alpha);
             Assert.Equal(new Vector3(-960, -110, 0), Kiosk.Find("Theme_1_2").transform.position, new Near());
 
+            // A theme of one content opens it at once: a lone image still shows as a slide.
             k.Run("click Theme_1_2", "wait 4");
             Assert.NotNull(Kiosk.Find("SlideShow(Clone)"));
+            Assert.Equal(600, Kiosk.Find<RawImage>("SlideImage").texture.width);
         }
 
         [Fact]

@@ -139,6 +139,9 @@ namespace Tests
             k.Run("wait 1.5");
             Assert.NotNull(Kiosk.Find("Intro"));
             Assert.Null(Kiosk.Find("Gamme_0"));
+            // The intro plays again.
+            k.Run("wait 0.5");
+            Assert.InRange(Kiosk.Find<MediaPlayerCtrl>("Intro").GetSeekPosition(), 1, 1999);
         }
     }
 }

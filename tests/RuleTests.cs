@@ -59,7 +59,7 @@ namespace Tests
             using var k = new Kiosk();
             Assert.Equal(3, LayoutGridManager.Instance.Layout(1, 3).imagePositions.Length);
             Assert.Equal(2, LayoutGridManager.Instance.Layout(1, 1).imagePositions.Length);
-            Assert.Equal(1, LayoutGridManager.Instance.Layout(2, 1).imagePositions.Length);
+            Assert.Single(LayoutGridManager.Instance.Layout(2, 1).imagePositions);
             Assert.Null(LayoutGridManager.Instance.Layout(1, 4));
         }
 
