@@ -34,9 +34,6 @@ namespace UnityEngine
                     yield return d;
         }
 
-        /// <summary>The active object of that name, searched in scene order.</summary>
-        public static GameObject Find(string name) => SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-
         internal static object Send(Behaviour b, string message)
         {
             var type = b.GetType();
@@ -160,25 +157,28 @@ namespace UnityEngine
                     if (Send(b, "Start") is IEnumerator routine && b is MonoBehaviour m && m != null)
                         m.StartCoroutine(routine);
                 }
-            var live = LiveBehaviours();
-            foreach (var b in live)
-                if (b._started && b.isActiveAndEnabled) Send(b, "Update");
             foreach (var b in LiveBehaviours())
-                foreach (var c in b._coroutines.ToList())
-                    if (c.Ready(false)) c.Step();
+                if (b._started && b.isActiveAndEnabled) Send(b, "Update");
+            StepCoroutines(false);
             try { DG.Tweening.DOTween.ManualUpdate(deltaTime); }
             catch (Exception e) { Debug.LogException(e); }
             foreach (var b in LiveBehaviours())
                 if (b._started && b.isActiveAndEnabled) Send(b, "LateUpdate");
-            foreach (var b in LiveBehaviours())
-                foreach (var c in b._coroutines.ToList())
-                    if (c.Ready(true)) c.Step();
+            StepCoroutines(true);
             while (_pendingDestroy.Count > 0)
             {
                 var list = _pendingDestroy.ToList();
                 _pendingDestroy.Clear();
                 foreach (var o in list) DestroyNow(o);
             }
+        }
+
+        static void StepCoroutines(bool endOfFrame)
+        {
+            foreach (var b in LiveBehaviours())
+                foreach (var c in b._coroutines.ToList())
+                    // One that an earlier step stopped, with its object, is passed over.
+                    if (b._coroutines.Contains(c) && c.Ready(endOfFrame)) c.Step();
         }
 
         /// <summary>Runs frames of frameLength for that much game time.</summary>

@@ -84,25 +84,17 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            var c = AddComponentSilently(type);
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(r.type) == null) AddComponent(r.type);
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.Attach(this);
             Serializer.Fill(c);
             if (activeInHierarchy) Engine.Awaken(c);
             return c;
         }
 
-        /// <summary>Creates and attaches the component, and the ones it requires, with no message.</summary>
-        internal Component AddComponentSilently(Type type)
-        {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (GetComponent(r.type) == null) AddComponent(r.type);
-            var c = (Component)Activator.CreateInstance(type, true);
-            c.Attach(this);
-            return c;
-        }
-
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault(c => c as Component != null);
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && c != null);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         /// <summary>Itself first, then its children depth first; active objects only.</summary>
         public T GetComponentInChildren<T>()
@@ -147,7 +139,6 @@ namespace UnityEngine
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
     }
 
     public class Behaviour : Component
@@ -179,8 +170,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-
-        public void StopAllCoroutines() => _coroutines.Clear();
     }
 
     public class Transform : Component
@@ -192,7 +181,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public override Transform transform => this;
-        internal override void Attach(GameObject go) => base.Attach(go);
 
         public Transform parent { get => _parent; set => SetParent(value); }
 
@@ -261,8 +249,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
     }
 
     public class RectTransform : Transform
