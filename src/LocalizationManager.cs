@@ -81,7 +81,8 @@ public class LocalizationManager : JMonoSingleton<LocalizationManager>
 
     public string GetLanguageName(string language)
     {
-        return Get(LANGUAGE_NAME_KEY, language) == LANGUAGE_NAME_KEY ? language : Get(LANGUAGE_NAME_KEY, language);
+        string name = Get(LANGUAGE_NAME_KEY, language);
+        return name == LANGUAGE_NAME_KEY ? language : name;
     }
 
     /// <summary>
