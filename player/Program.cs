@@ -17,7 +17,7 @@ namespace Player
             string data = args.Where((a, i) => !a.StartsWith("--") && (portAt < 0 || i != portAt + 1)).FirstOrDefault()
                 ?? Scene.DefaultDataFolder();
             var scene = new Scene(data, port, args.Contains("--generate"));
-            Console.WriteLine("ready: data " + Application.streamingAssetsPath + ", sensors on UDP 127.0.0.1:" + port);
+            Console.WriteLine("ready: data " + Application.streamingAssetsPath + ", sensors on UDP port " + port);
             var commands = new Commands(scene, Console.Out);
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -12,6 +12,7 @@ public class GammeController : MonoBehaviour
     private CanvasGroup _group;
     private TitleController _title;
     private GammeController[] _items;
+    private Tweener _fade;
 
     private FlowerInteraction _flower;
     public FlowerInteraction Flower { get { return _flower; } }
@@ -26,6 +27,8 @@ public class GammeController : MonoBehaviour
         // On the first enable Start has not run yet. Start calls OnEnable itself once setup is
         // done, and each later re-enable after FadeOut replays the fade-in.
         if (_items == null) return;
+        // A fade-out still running must not switch the line off once it is back.
+        if (_fade != null) _fade.Kill();
 
         var seq = DOTween.Sequence();
         seq.AppendCallback(() => { FadeTo(1, Timing.Settings.gammeFadeIn); });
@@ -175,7 +178,9 @@ public class GammeController : MonoBehaviour
     {
         if (_group != null)
         {
-            DOTween.To(() => { return _group.alpha; }, x => { _group.alpha = x; }, value, time).OnComplete(action);
+            // Stops the previous fade so its completion cannot undo this one.
+            if (_fade != null) _fade.Kill();
+            _fade = DOTween.To(() => { return _group.alpha; }, x => { _group.alpha = x; }, value, time).OnComplete(action);
             // Interactable only when fading to exactly 1.
             _group.interactable = (value == 1);
         }

@@ -149,11 +149,9 @@ public class GammeDisplayController
                     }
                     else
                     {
-                        // index never changes, so every non-selected theme is sent to
-                        // imageCornerPositions[0].
                         _themeList[i].MoveIdleToBack(
                             JMonoSingleton<RenderManager>.Instance.GetPosition(
-                                grid.imageCornerPositions[index],
+                                grid.imageCornerPositions[index++],
                                 _anchorIndex
                             ),
                             _themeList.Count

@@ -53,6 +53,8 @@ public class GammeDisplayManager : JMonoSingleton<GammeDisplayManager>
     {
         foreach (var gamme in gammes)
         {
+            // A line still fading out is switched off and on, so that it fades back in.
+            gamme.gameObject.SetActive(false);
             gamme.gameObject.SetActive(true);
         }
         for (int i = 0; i < _displays.Length; i++)

@@ -96,7 +96,7 @@ public class LocalizationManager : JMonoSingleton<LocalizationManager>
             return;
         }
         currentLanguage[anchorIndex] = language;
-        foreach (var text in FindObjectsOfType<LocalizedText>())
+        foreach (var text in FindObjectsOfType<LocalizedText>(true))
         {
             if ((text.transform.position.x < 0 ? 0 : 1) == anchorIndex)
             {

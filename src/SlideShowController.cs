@@ -178,9 +178,7 @@ public class SlideShowController : FadeController
 	void OnPlayVideo(int index)
 	{
 		FadeTo(fadeTargetValue, fadeTimeBeforeVideo, null);
-		// Uses _currentIndex rather than index; it matches because a click selects the slide
-		// first, and the single-slide case starts at 0.
-		videoCtrl.Init(this, _content.slideList[_currentIndex].path, 
+		videoCtrl.Init(this, _content.slideList[index].path, 
 			() =>
 			{
 				// Ending a lone slide's player leaves the whole slideshow; in a gallery, shrinking
@@ -199,7 +197,7 @@ public class SlideShowController : FadeController
 	void OnPlay360(int index)
 	{
 		FadeTo(fadeTargetValue, fadeTimeBeforeVideo, null);
-		media360ctrl.Init(this, _content.slideList[_currentIndex].path, false,
+		media360ctrl.Init(this, _content.slideList[index].path, false,
 			() =>
 				{
 					if (SingleSlide)
@@ -216,7 +214,7 @@ public class SlideShowController : FadeController
 	void OnPlay360Video(int index)
 	{
 		FadeTo(fadeTargetValue, fadeTimeBeforeVideo, null);
-		media360ctrl.Init(this, _content.slideList[_currentIndex].path, true,
+		media360ctrl.Init(this, _content.slideList[index].path, true,
 			() =>
 				{
 					if (SingleSlide)

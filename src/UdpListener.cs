@@ -20,7 +20,6 @@ public class UdpListener : MonoBehaviour
     private bool isRunning;
 
     public int port = 12345;
-    public string address = "127.0.0.1";
 
     private Queue<int> messageQueue = new Queue<int>();
     private object messageQueueLock = new object();
@@ -59,7 +58,7 @@ public class UdpListener : MonoBehaviour
 
     void ReceiveData()
     {
-        client = new UdpClient(new IPEndPoint(IPAddress.Parse(address), port));
+        client = new UdpClient(port);
         while (isRunning)
         {
             try

@@ -43,6 +43,7 @@ namespace Tests
             k.Run("click Theme_1_1", "wait 4");
             var back = Kiosk.Find("Theme_1_2").transform;
             Assert.Equal(new Vector3(-1800, 180, 0), back.position, new Near());
+            Assert.Equal(new Vector3(-120, 180, 0), Kiosk.Find("Theme_1_3").transform.position, new Near());
             Assert.Equal(0.1f, back.localScale.x, 3);
             Assert.Equal(0f, back.GetComponent<CanvasGroup>().alpha);
             Assert.Equal("Content 1.1.2", Kiosk.Find("Content_1_1_2").GetComponentInChildren<Text>().text);
@@ -98,12 +99,14 @@ namespace Tests
         {
             using var k = new Kiosk();
             k.OpenProductLine(0);
-            k.Run("click LanguageButton(Clone) 1", "wait 0.5");
+            k.Run("click Theme_1_1", "wait 4", "click LanguageButton(Clone) 1", "wait 0.5");
             Assert.Equal("Gamme de produits 1", Kiosk.Find("ProductLine_1").GetComponentInChildren<Text>().text);
-            Assert.Equal("Thème 1.2", Kiosk.TextOf("ThemeTitle", 1));
             Assert.Equal("Product line 4", Kiosk.Find("Title_3").GetComponentInChildren<Text>().text);
             Assert.Equal(Color.white, Kiosk.Find("LanguageName", 1).GetComponent<Text>().color);
             Assert.NotEqual(Color.white, Kiosk.Find("LanguageName", 0).GetComponent<Text>().color);
+            // Texts hidden at the choice follow it too.
+            k.Run("click BackButton(Clone)", "wait 3");
+            Assert.Equal("Thème 1.1", Kiosk.Find("Theme_1_1").GetComponentInChildren<Text>().text);
 
             // The subtitles follow the screen's language.
             k.Run("click Theme_1_3", "wait 4", "click Content_1_3_1", "wait 1.5");

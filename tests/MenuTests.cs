@@ -129,19 +129,26 @@ namespace Tests
 
             var magnifier = Kiosk.Find<FlowerInteraction>("Flower1").magnifier.GetComponent<CanvasGroup>();
             Assert.Equal(0f, magnifier.alpha);
-            k.Run("key A", "wait 0.5");
+            // Once the lines have faded in and taken highlights again.
+            k.Run("wait 1.2", "key A", "wait 0.5");
             Assert.Equal(1f, magnifier.alpha);
             Assert.Equal(new Vector2(260, 260), Kiosk.Find<RawImage>("FlowerImage").rectTransform.sizeDelta);
 
             // The highlight holds the countdown for 1.5 s; then 3 s without a touch.
             k.Run("wait 3.5");
             Assert.Null(Kiosk.Find("Intro"));
-            k.Run("wait 1.5");
+            k.Run("wait 2");
             Assert.NotNull(Kiosk.Find("Intro"));
             Assert.Null(Kiosk.Find("Gamme_0"));
             // The intro plays again.
-            k.Run("wait 0.5");
+            k.Run("wait 1");
             Assert.InRange(Kiosk.Find<MediaPlayerCtrl>("Intro").GetSeekPosition(), 1, 1999);
+
+            // A key while the menu fades out brings it back.
+            k.Run("key Space");
+            for (int i = 0; i < 50 && Kiosk.Find("Intro") == null; i++) k.Run("wait 0.1");
+            k.Run("key Space", "wait 2");
+            Assert.Equal(1f, Kiosk.Find<CanvasGroup>("Gamme_0").alpha);
         }
     }
 }

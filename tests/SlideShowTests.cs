@@ -57,7 +57,8 @@ namespace Tests
         public void AVideoSlidePlaysWithProgressAndSubtitlesAndClosesAtItsEnd()
         {
             using var k = OpenContent(1, "Content_1_1_1");
-            k.Run("click Thumb(Clone) 2", "wait 1", "click SlideImage 2", "wait 1.2");
+            // A flick selects the next slide at once; the tapped slide is the one that plays.
+            k.Run("click Thumb(Clone) 2", "wait 1", "drag ScrollView -300 0", "click SlideImage 2", "wait 1.2");
             var panel = Kiosk.Find<VideoPanelController>("VideoPanel(Clone)");
             var video = panel.GetComponent<MediaPlayerCtrl>();
             Assert.Equal(3000, video.GetDuration());

@@ -45,8 +45,10 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Serializer.Instantiate(original);
 
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.SceneObjects().Where(go => go.activeInHierarchy)
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
+
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
+            Engine.SceneObjects().Where(go => includeInactive || go.activeInHierarchy)
                 .SelectMany(go => go.components).OfType<T>().Where(c => c != null).ToArray();
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
