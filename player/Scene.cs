@@ -133,6 +133,8 @@ namespace Player
                 var filter = Node("Filter_" + i, root, RenderManager.SCREEN_WIDTH, RenderManager.SCREEN_HEIGHT).AddComponent<Image>();
                 filter.rectTransform.pivot = new Vector2(1 - i, 0.5f);
                 filter.color = Color.black;
+                // Taps reach it whatever the groups of the slideshow or panel it sits beside.
+                filter.gameObject.AddComponent<CanvasGroup>().ignoreParentGroups = true;
                 render.filterTemplates[i] = filter;
             }
 
@@ -246,6 +248,7 @@ namespace Player
 
             var scroll = Node("ScrollView", root.transform, 900, 300, 0, 30);
             scroll.AddComponent<RawImage>().color = new Color(0, 0, 0, 0);
+            scroll.AddComponent<RectMask2D>();
             var scrollRect = scroll.AddComponent<ScrollRect>();
             scroll.AddComponent<ScrollViewSnap>();
             var slides = Node("Slides", scroll.transform, 0, 300, -450);
@@ -258,6 +261,7 @@ namespace Player
             show.slideTemplate = slide;
 
             var thumbsView = Node("ThumbsView", root.transform, 900, 80, 0, -150);
+            thumbsView.AddComponent<RectMask2D>();
             show.scrollViewThumbs = thumbsView.AddComponent<ScrollRect>();
             show.scrollViewThumbs.enabled = false;
             var thumbs = Node("Thumbs", thumbsView.transform, 0, 80, -450);
@@ -292,14 +296,15 @@ namespace Player
             go.AddComponent<CanvasGroup>().ignoreParentGroups = true;
             var panel = go.AddComponent<T>();
             panel.img = go.AddComponent<RawImage>();
-            panel.exitButton = ButtonNode(name + "Exit", go.transform, 60, 420, 220);
+            // Inside the top right corner of a 711x400 panel, enlarged by 540/400 from y=30.
+            panel.exitButton = ButtonNode(name + "Exit", go.transform, 60, 300, 140);
             return panel;
         }
 
         static Image Progress(Transform panel)
         {
-            var bar = Node("ProgressBar", panel, 900, 10, 0, -250);
-            var progress = Node("Progress", bar.transform, 900, 10).AddComponent<Image>();
+            var bar = Node("ProgressBar", panel, 700, 10, 0, -170);
+            var progress = Node("Progress", bar.transform, 700, 10).AddComponent<Image>();
             progress.raycastTarget = false;
             return progress;
         }

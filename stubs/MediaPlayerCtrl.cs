@@ -72,7 +72,7 @@ public class MediaPlayerCtrl : MonoBehaviour
             int header = 8;
             if (size == 1) { size = U64(d, p + 8); header = 16; }
             else if (size == 0) size = end - p;
-            if (size < header || p + size > end) throw new InvalidDataException("bad box " + type);
+            if (size < header || p + size > end) throw new InvalidDataException("bad box at byte " + p);
             int body = p + header, boxEnd = (int)(p + size);
             switch (type)
             {

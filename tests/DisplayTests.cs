@@ -70,7 +70,8 @@ namespace Tests
         {
             using var k = new Kiosk();
             k.OpenProductLine(0);
-            k.Run("click Gamme_3", "wait 6");
+            // Screen 0's slides beside its slideshow's view take no taps of screen 1.
+            k.Run("click Theme_1_1", "wait 4", "click Content_1_1_1", "wait 3", "click Gamme_3", "wait 6");
             Assert.NotNull(Kiosk.Find("ProductLine_1"));
             Assert.NotNull(Kiosk.Find("ProductLine_4"));
             Assert.True(Kiosk.Find("Title_4", 1).transform.position.x > 0);

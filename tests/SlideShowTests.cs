@@ -73,6 +73,9 @@ namespace Tests
             k.Run("wait 3");
             Assert.Null(Kiosk.Find("VideoPanel(Clone)"));
             Assert.NotNull(Kiosk.Find("SlideShow(Clone)"));
+            // A tap on the darkened area around it closes it too.
+            k.Run("click Thumb(Clone) 2", "wait 1", "click SlideImage 2", "wait 1.2", "click -1850,-250", "wait 2.5");
+            Assert.Null(Kiosk.Find("VideoPanel(Clone)"));
         }
 
         [Fact]

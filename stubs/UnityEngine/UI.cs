@@ -146,6 +146,9 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>Clips its children to its rect: a point outside it reaches none of them.</summary>
+    public class RectMask2D : MonoBehaviour { }
+
     public class LayoutElement : MonoBehaviour
     {
         public float preferredWidth = -1;
@@ -231,7 +234,7 @@ namespace UnityEngine
             var p = rt.position;
             var s = Vector3.Scale(new Vector3(rt.sizeDelta.x, rt.sizeDelta.y, 0), rt.lossyScale);
             float xMin = p.x - Mathf.Abs(s.x) * rt.pivot.x, yMin = p.y - Mathf.Abs(s.y) * rt.pivot.y;
-            return point.x >= xMin && point.x <= xMin + Mathf.Abs(s.x) && point.y >= yMin && point.y <= yMin + Mathf.Abs(s.y);
+            return s.x != 0 && s.y != 0 && point.x >= xMin && point.x <= xMin + Mathf.Abs(s.x) && point.y >= yMin && point.y <= yMin + Mathf.Abs(s.y);
         }
 
         static bool BlockedByGroup(Transform t)
@@ -248,11 +251,21 @@ namespace UnityEngine
             return false;
         }
 
+        static bool ClippedByMask(Transform t, Vector2 point)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var mask = t.GetComponent<RectMask2D>();
+                if (mask != null && mask.enabled && !Contains((RectTransform)t, point)) return true;
+            }
+            return false;
+        }
+
         /// <summary>The topmost raycast target at that canvas point: the last one in drawing order.</summary>
         public static Graphic RaycastTop(Vector2 point) =>
             SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Graphic>())
                 .Where(g => g.isActiveAndEnabled && g.raycastTarget && Contains(g.rectTransform, point)
-                    && g.Raycast(point, null) && !BlockedByGroup(g.transform))
+                    && g.Raycast(point, null) && !BlockedByGroup(g.transform) && !ClippedByMask(g.transform, point))
                 .LastOrDefault();
 
         static List<T> HandlersFrom<T>(GameObject hit, Func<T, bool> accept = null)
