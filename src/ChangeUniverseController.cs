@@ -90,6 +90,7 @@ public class ChangeUniverseController : MonoBehaviour
     private bool _opened;
     private int _index;
     private Button _button;
+    private Sequence _opening;
     public float spawnInterval = 0.1f;
     public float lineExtentionTime = 0.5f;
     public float itemScaleTime = 0.5f;
@@ -123,7 +124,7 @@ public class ChangeUniverseController : MonoBehaviour
         _button.interactable = false;
         _index = 0;
 
-        var seq = DOTween.Sequence();
+        var seq = _opening = DOTween.Sequence();
         for (int i=0; i<items.Length; i++)
         {
             // The callbacks do not capture i. Each one takes items[_index] in order, so _index
@@ -157,12 +158,15 @@ public class ChangeUniverseController : MonoBehaviour
 
     Sequence Close ()
     {
+        // Items that the opening has not spawned yet stay unspawned; only those out go back.
+        _opening.Kill();
+        int spawned = _index;
         _button.interactable = false;
         JMonoSingleton<RenderManager>.Instance.RemoveFilter(transform);
         _index = 0;
 
         var seq = DOTween.Sequence();
-        for (int i = 0; i < items.Length; i++)
+        for (int i = 0; i < spawned; i++)
         {
             seq.AppendCallback(() => { RemoveItem(); });
             seq.AppendInterval(spawnInterval);

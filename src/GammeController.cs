@@ -82,12 +82,13 @@ public class GammeController : MonoBehaviour
         LocalizedText.SetTextKey(_title.subTitle, JMonoSingleton<ContentDesc>.Instance.desc.productLineList[gammeIndex].GetSubTitle());
         _title.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(layout.titlePosition, anchorIndex);
 
-        // If several flowers match, the last one wins. If none matches, _flower stays null and the
-        // reparenting below throws.
+        // If several free flowers match, the last one wins; a flower already under another tile is
+        // taken. If none matches, _flower stays null and the reparenting below throws.
         var flowers = FindObjectsOfType<FlowerInteraction>();
         foreach (var f in flowers)
         {
-            if (f.settings.gammeId == gammeIndex)
+            var holder = f.transform.parent.GetComponent<GammeController>();
+            if (f.settings.gammeId == gammeIndex && (holder == null || holder == this))
             {
                 _flower = f;
             }

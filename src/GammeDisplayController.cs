@@ -313,6 +313,7 @@ public class GammeDisplayController
 
         var list = _data.themeList[_selectedTheme].contentList;
         _contentControllers = new List<ContentController>();
+        _contentList.Clear();
         // Content 0 is created before the loop so the other contents can use its transform as
         // their anchor. The reverse loop plus Insert(0) leaves both lists in ascending
         // contentIndex order.

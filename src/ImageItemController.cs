@@ -52,6 +52,7 @@ public class ImageItemController : ItemController
 		if (this._loadedTexture != null)
 		{
 			OnDestroy();
+			_loadedTexture = null;
 		}
 		JMonoSingleton<AssetLoader>.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), new AssetLoader.OnLoaded(this.OnImageLoaded));
 	}

@@ -217,8 +217,8 @@ public class LineConnector : MonoBehaviour
         _end = new Vector3(anchor.position.x , anchor.position.y, transform.position.z);
 
         _mainLine.LookAt(_end, Vector3.back);
-        // The length uses the full 3D distance, including any depth difference to the anchor.
-        _mainLine.localScale = new Vector3(thickness, 1.0f, (anchor.position - transform.position).magnitude);
+        // The length is the distance to that end, in the line's own depth plane.
+        _mainLine.localScale = new Vector3(thickness, 1.0f, (_end - transform.position).magnitude);
 
         Color c = _defaultColor;
         c.a = _defaultColor.a * lineOpacity;

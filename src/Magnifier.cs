@@ -35,6 +35,10 @@ public class Magnifier : MonoBehaviour
 
     public void FadeIn()
     {
+        // A fade-out still running must not shrink or switch off the magnifier once it is back.
+        transform.DOKill();
+        tooltip.DOKill();
+        border.DOKill();
         gameObject.SetActive(true);
         GetComponent<CanvasGroup>().alpha = 1;
 

@@ -71,8 +71,9 @@ public class MonoBehaviourWithHandles : JMonoBehaviour
         }
 
         var p = GetPositioner(name);
+        if (p == null) return null;
 
-        _helper.position = p.position;
+        _helper.position = p.WorldPosition;
         _helper.rotation = p.rotation;
         // scale defaults to 0, so an unset handle yields a zero-scale helper.
         _helper.localScale = p.scale * Vector3.one;

@@ -105,6 +105,7 @@ public class RenderManager : JMonoSingleton<RenderManager>
         if (item != null && _filters.ContainsKey(item))
         {
             var g = _filters[item];
+            _filters.Remove(item);
             g.DOFade(0, filterFadeTime).OnComplete(() => Destroy(g.gameObject));
             // Stops blocking clicks at once, while the fade still plays out before destruction.
             g.raycastTarget = false;

@@ -18,9 +18,12 @@ public class Resize{
 		// is destroyed once the whole tree is done.
 		_texture = new Texture2D (1, 1, TextureFormat.RGB24, true);
 
-		Recurse (path);
-
-		Object.Destroy (_texture);
+		try {
+			Recurse (path);
+		}
+		finally {
+			Object.Destroy (_texture);
+		}
 	}
 
 	public void ProcessFolder(string path, Vector2 maxSize){

@@ -12,14 +12,13 @@ public class SlideShow360ItemController : MonoBehaviour
 
 	public void Init(SlideShowController ctrl, string path, bool isVideo, System.Action OnExit, System.Action OnReduce)
 	{
-		// Each Init creates a new panel and replaces the reference, so only the latest one can be
-		// disposed here.
-		_panel = Instantiate(media360Template);
+		// Each Init creates a new panel, and each panel's exit disposes that panel.
+		var panel = _panel = Instantiate(media360Template);
 		_panel.path = path;
 		_panel.isVideo360 = isVideo;
 		_panel.onExit = () =>
 		{
-			DisposeVideo();
+			DisposeVideo(panel);
 			if (OnExit != null) OnExit();
 		};
 		_panel.enlargeOnStart = true;
@@ -33,8 +32,8 @@ public class SlideShow360ItemController : MonoBehaviour
 		_panel.anchorIndex = ctrl.AnchorIndex;
 	}
 
-	void DisposeVideo()
+	void DisposeVideo(Media360Controller panel)
 	{
-		if (_panel != null) _panel.Dispose();
+		if (panel != null) panel.Dispose();
 	}
 }

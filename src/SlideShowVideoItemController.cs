@@ -12,13 +12,12 @@ public class SlideShowVideoItemController : MonoBehaviour
 
 	public void Init(SlideShowController ctrl, string path, System.Action OnExit, System.Action OnReduce)
 	{
-		// Every Init creates a fresh panel; an earlier one that has not ended stays unreferenced
-		// here.
-		_videoPanel = Instantiate(videoTemplate);
+		// Every Init creates a fresh panel, and each panel's exit disposes that panel.
+		var panel = _videoPanel = Instantiate(videoTemplate);
 		_videoPanel.path = path;
 		_videoPanel.onExit = () =>
 		{
-			DisposeVideo();
+			DisposeVideo(panel);
 			if (OnExit != null) OnExit();
 		};
 		_videoPanel.enlargeOnStart = true;
@@ -32,8 +31,8 @@ public class SlideShowVideoItemController : MonoBehaviour
 		_videoPanel.anchorIndex = ctrl.AnchorIndex;
 	}
 
-	void DisposeVideo()
+	void DisposeVideo(VideoPanelController panel)
 	{
-		if (_videoPanel != null) _videoPanel.Dispose();
+		if (panel != null) panel.Dispose();
 	}
 }

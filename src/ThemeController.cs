@@ -34,12 +34,11 @@ public class ThemeController : ImageItemController {
 	}
 
 	/// <summary>
-	/// Total length of the MoveIn sequence; themeScaleIn is counted twice, and themePreScaleIn is
-	/// not included. With defaults 1 + 1 + 1 = 3 seconds.
+	/// Total length of the MoveIn sequence. With defaults 1 + 0.5 + 1 = 2.5 seconds.
 	/// </summary>
 	public float CreationTime{
 		get{
-			return Timing.Settings.themeLineExtension + Timing.Settings.themeScaleIn + Timing.Settings.themeScaleIn;
+			return Timing.Settings.themeLineExtension + Timing.Settings.themePreScaleIn + Timing.Settings.themeScaleIn;
 		}
 	}
 

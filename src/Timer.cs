@@ -164,7 +164,7 @@ public class ForwardTimer : Timer
     {
         get
         {
-            // After Stop, the value stays frozen at the stopped time.
+            // After Stop, the value stays frozen at the stopped time until Restart.
             if (_finalTime > 0) return _finalTime;
             if (_started == false) return 0f;
 
@@ -175,5 +175,11 @@ public class ForwardTimer : Timer
     public void Stop()
     {
         _finalTime = Time.time - _startTime;
+    }
+
+    public override void Restart()
+    {
+        base.Restart();
+        _finalTime = -1;
     }
 }

@@ -36,6 +36,8 @@ public class TitleController : ItemController {
     {
         
         LocalizedText.SetTextKey(subTitle2, subtitle);
+        // A hide fade still running must not switch the subtitle off again.
+        subTitle2.DOKill();
         subTitle2.gameObject.SetActive(true);
         // Sets alpha to zero before fading, so every call fades in from transparent.
         subTitle2.color = new Color(1, 1, 1, 0);
@@ -44,8 +46,7 @@ public class TitleController : ItemController {
 
     public void HideSubTitleLevel2()
     {
-        // The object is deactivated only after the fade ends; a Show call made during the fade can
-        // be hidden again by it.
+        // The object is deactivated only after the fade ends.
         subTitle2.DOFade(0, subTitleLevel2FadeTime).OnComplete(delegate () { subTitle2.gameObject.SetActive(false);});
     }
 }

@@ -17,6 +17,11 @@ public class UDP_Sensors : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        UdpListener.OnMessage -= UdpListener_OnMessage;
+    }
+
     void Update()
     {
         if(enableKeyboardSimulation)

@@ -72,10 +72,9 @@ public class VideoPanelController : MediaController {
     {
         string path = AssetLocator.ResolvePath("$data/" + this.path);
         // The subtitle file sits next to the video as name_language.srt; for example clip.mp4
-        // becomes clip_en.srt. If no such file exists, the previous _srt is kept.
+        // becomes clip_en.srt. If no such file exists, no subtitles are shown.
         path = path.Substring(0, path.LastIndexOf('.')) + "_" + JMonoSingleton<LocalizationManager>.Instance.currentLanguage[anchorIndex] + ".srt";
-        if (File.Exists(path))
-            _srt = new SRTReader(path);
+        _srt = File.Exists(path) ? new SRTReader(path) : null;
         if(srtText != null)
             srtText.fontSize = JMonoSingleton<Main>.Instance.settings.subtitlesFontSize;
     }

@@ -159,6 +159,14 @@ namespace DG.Tweening
             _tweens.RemoveAll(t => t.inSequence || t.killed || t.completed);
         }
 
+        /// <summary>Kills the tweens played on that target; those inside a sequence play on with it.</summary>
+        internal static int Kill(object target, bool complete = false)
+        {
+            var found = _tweens.Where(t => !t.inSequence && !t.killed && ReferenceEquals(t.target, target)).ToList();
+            foreach (var t in found) t.Kill(complete);
+            return found.Count;
+        }
+
         public static void KillAll()
         {
             foreach (var t in _tweens) t.killed = true;
@@ -183,6 +191,8 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+
         public static TweenerCore<Vector3> DOLocalMove(this Transform t, Vector3 endValue, float duration) =>
             DOTween.To(() => t.localPosition, x => t.localPosition = x, endValue, duration).SetTarget(t);
 

@@ -87,6 +87,9 @@ namespace Tests
             Assert.Equal("Product line 4", Kiosk.TextOf("UniverseTitle", 3));
             k.Run("click -1800,-250", "wait 2");
             Assert.Equal(0, Kiosk.Count("UniverseButton(Clone)"));
+            // A tap on the filter while the fan still opens closes what is out.
+            k.Run("click ChangeUniverse(Clone)", "wait 0.15", "click -1800,-250", "wait 2");
+            Assert.Equal(0, Kiosk.Count("UniverseButton(Clone)"));
 
             k.Run("click ChangeUniverse(Clone)", "wait 2", "click UniverseButton(Clone) 3", "wait 8");
             Assert.Null(Kiosk.Find("ProductLine_1"));

@@ -84,6 +84,31 @@ namespace Tests
             k.Run("key E", "wait 0.5");
             Assert.True(Hovered(2));
             Assert.False(Hovered(0));
+
+            // A highlight again while the magnifier still fades out keeps it shown.
+            var magnifier = Kiosk.Find<FlowerInteraction>("Flower1").magnifier;
+            magnifier.outTime = 1;
+            k.Run("wait 0.5", "key A", "wait 1.9", "key A", "wait 0.6");
+            Assert.True(magnifier.gameObject.activeInHierarchy);
+            Assert.Equal(1f, magnifier.transform.localScale.x);
+        }
+
+        [Fact]
+        public void AProductLineOnBothScreensHoldsAFlowerOnEach()
+        {
+            using var k = new Kiosk();
+            var menu = Kiosk.Find("Gamme_1").transform.parent;
+            var second = UnityEngine.Object.Instantiate(Kiosk.Find<GammeController>("Gamme_1"));
+            second.transform.SetParent(menu);
+            second.anchorIndex = 1;
+            // A flower of that line first in the menu, so the one that the first tile takes is last.
+            var flower = UnityEngine.Object.Instantiate(Kiosk.Find("Flower2")).transform;
+            flower.SetParent(menu);
+            flower.SetSiblingIndex(0);
+            k.Run("wait 1");
+            var first = Kiosk.Find<GammeController>("Gamme_1");
+            Assert.Same(first.transform, first.Flower.transform.parent);
+            Assert.Same(second.transform, second.Flower.transform.parent);
         }
 
         [Fact]

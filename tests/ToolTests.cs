@@ -81,7 +81,7 @@ namespace Tests
             handles.transform.localScale = 2 * Vector3.one;
             Assert.Equal(new Vector3(100, 70, 0), handles.GetPositioner("top").WorldPosition);
             var helper = handles.GetPositionerTransform("top");
-            Assert.Equal((new Vector3(0, 10, 0), 2f), (helper.position, helper.localScale.x));
+            Assert.Equal((new Vector3(100, 70, 0), 2f), (helper.position, helper.localScale.x));
             Assert.Null(handles.GetPositioner("bottom"));
             Assert.True(k.Logged("Can't find positioner: bottom"));
         }
@@ -111,6 +111,9 @@ namespace Tests
             forward.Stop();
             Engine.Run(1f);
             Assert.Equal(2.2f, forward.Current, 1);
+            forward.Restart();
+            Engine.Run(0.5f);
+            Assert.Equal(0.5f, forward.Current, 1);
             Assert.Equal("1:15:042", Timer.Display(75.042f));
             Assert.Equal("0:05:300", Timer.Display(5.3f));
         }
