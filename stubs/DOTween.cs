@@ -160,11 +160,10 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the tweens played on that target; those inside a sequence play on with it.</summary>
-        internal static int Kill(object target, bool complete = false)
+        internal static void Kill(object target)
         {
-            var found = _tweens.Where(t => !t.inSequence && !t.killed && ReferenceEquals(t.target, target)).ToList();
-            foreach (var t in found) t.Kill(complete);
-            return found.Count;
+            foreach (var t in _tweens)
+                if (!t.inSequence && ReferenceEquals(t.target, target)) t.Kill();
         }
 
         public static void KillAll()
@@ -191,7 +190,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+        public static void DOKill(this Component target) => DOTween.Kill(target);
 
         public static TweenerCore<Vector3> DOLocalMove(this Transform t, Vector3 endValue, float duration) =>
             DOTween.To(() => t.localPosition, x => t.localPosition = x, endValue, duration).SetTarget(t);
