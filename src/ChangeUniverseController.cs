@@ -47,13 +47,13 @@ public class ChangeUniverseController : MonoBehaviour
             _button.onClick.AddListener(() => { SwitchUniverseCallback(gammeIndex, _anchorIndex); });
 
             Text t = _button.GetComponentInChildren<Text>();
-            LocalizedText.SetTextKey(t, JMonoSingleton<ContentDesc>.Instance.desc.productLineList[gammeIndex].title);
+            LocalizedText.SetTextKey(t, ContentDesc.Instance.desc.productLineList[gammeIndex].title);
             if (gammeIndex == currentGammeIndex)
             {
                 t.color = Color.grey;
             }
 
-            _line = JMonoSingleton<LineManager>.Instance.PopLine(1);
+            _line = LineManager.Instance.PopLine(1);
             _line.includeBranches = false;
             _line.anchor = root;
             _line.target = _button.transform;
@@ -74,7 +74,7 @@ public class ChangeUniverseController : MonoBehaviour
             seq.Append(_button.transform.DOLocalMove(_line.anchor.localPosition, lineExtentionTime));
             seq.AppendCallback(() =>
             {
-                JMonoSingleton<LineManager>.Instance.PushLine(_line);
+                LineManager.Instance.PushLine(_line);
                 Destroy(_button.gameObject);
             });
         }
@@ -102,7 +102,7 @@ public class ChangeUniverseController : MonoBehaviour
 
     public void ToggleState()
     {
-        JMonoSingleton<GammeDisplayManager>.Instance.TimerReset(anchorIndex);
+        GammeDisplayManager.Instance.TimerReset(anchorIndex);
         _opened = !_opened;
         if (_opened)
         {
@@ -118,7 +118,7 @@ public class ChangeUniverseController : MonoBehaviour
     {
         // OnClickFilter calls ToggleState, so while the menu is open this callback closes it.
         // Close removes the filter again.
-        JMonoSingleton<RenderManager>.Instance.InsertFilter(transform, anchorIndex, OnClickFilter, -1f);
+        RenderManager.Instance.InsertFilter(transform, anchorIndex, OnClickFilter, -1f);
         // The button stays locked until the last item has spawned and finished animating. With 3
         // items, 0.1 interval and 0.5 + 0.5 times, that is 0.3 + 1.0 = 1.3 s.
         _button.interactable = false;
@@ -162,7 +162,7 @@ public class ChangeUniverseController : MonoBehaviour
         _opening.Kill();
         int spawned = _index;
         _button.interactable = false;
-        JMonoSingleton<RenderManager>.Instance.RemoveFilter(transform);
+        RenderManager.Instance.RemoveFilter(transform);
         _index = 0;
 
         var seq = DOTween.Sequence();

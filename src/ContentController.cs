@@ -60,7 +60,7 @@ public class ContentController : ImageItemController
 	{
         // This pooled line is returned in OnDestroy, so every path that destroys the tile gives it
         // back.
-        _themeLine = JMonoSingleton<LineManager>.Instance.PopLine(2);
+        _themeLine = LineManager.Instance.PopLine(2);
         _themeLine.anchor = _anchor;
         _themeLine.target = transform;
         
@@ -85,16 +85,16 @@ public class ContentController : ImageItemController
             RemoveWiggle();
             // Durations are divided by the anchor's speed multiplier; a multiplier of 2 halves
             // them.
-            transform.DOLocalMove(_idlePosition, Timing.Settings.contentScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
-            FadeTo(0, Timing.Settings.contentScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
-            transform.DOScale(0, Timing.Settings.contentScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
+            transform.DOLocalMove(_idlePosition, Timing.Settings.contentScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
+            FadeTo(0, Timing.Settings.contentScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
+            transform.DOScale(0, Timing.Settings.contentScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
                 Destroy(gameObject);
             });
         }
         else
         {
             var seq = DOTween.Sequence();
-            seq.AppendInterval(Timing.Settings.contentScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
+            seq.AppendInterval(Timing.Settings.contentScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
             // The tile is hidden at once and destroyed only after the interval.
             _group.alpha = 0;
             seq.AppendCallback(() => {
@@ -108,7 +108,7 @@ public class ContentController : ImageItemController
     {
         if (_themeLine != null)
         {
-            JMonoSingleton<LineManager>.Instance.PushLine(_themeLine);
+            LineManager.Instance.PushLine(_themeLine);
         }
     }
 
@@ -123,13 +123,13 @@ public class ContentController : ImageItemController
 
     public void MoveFromFront(System.Action callback)
     {
-        transform.DOLocalMove(_targetPosition, Timing.Settings.contentToFront / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
+        transform.DOLocalMove(_targetPosition, Timing.Settings.contentToFront / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
             // Draw order is restored only after the return move ends, so the tile stays on top
             // while travelling back.
             RenderInFront(false);
         });
 
-        transform.DOScale(1, Timing.Settings.contentToFront / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
+        transform.DOScale(1, Timing.Settings.contentToFront / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(() => {
             AddWiggle();
             if (callback != null)
                 callback();

@@ -29,13 +29,13 @@ public class ContentDesc : JMonoSingleton<ContentDesc> {
 		}
 
 		void LoadFromDisk(string path, Campaign toLoad){
-			JMonoSingleton<AssetLoader>.Instance.LoadString(AssetLocator.ResolvePath(path), OnLoaded);
+			AssetLoader.Instance.LoadString(AssetLocator.ResolvePath(path), OnLoaded);
 		}
 
 		void OnLoaded(System.Object data, int reqId)
         {
 			string json = data as string;
-			JMonoSingleton<ContentDesc>.Instance.desc = JsonConvert.DeserializeObject<Campaign>(json);
+			ContentDesc.Instance.desc = JsonConvert.DeserializeObject<Campaign>(json);
 		}
 
 		/// <summary>

@@ -16,7 +16,7 @@ public class DualFullScreen :JMonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-		JMonoSingleton<AssetLoader>.Instance.LoadString (AssetLocator.ResolvePath (screenSizefile), OnScreenSizeLoaded);
+		AssetLoader.Instance.LoadString (AssetLocator.ResolvePath (screenSizefile), OnScreenSizeLoaded);
 	}
 
 	/// <summary>

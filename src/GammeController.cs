@@ -60,14 +60,14 @@ public class GammeController : MonoBehaviour
             Debug.LogError("Panel requires a clickable area, Button component");
         }
 
-        layout = JMonoSingleton<LayoutGridManager>.Instance.LayoutGamme(gammeIndex);
+        layout = LayoutGridManager.Instance.LayoutGamme(gammeIndex);
 
-        transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(layout.position, anchorIndex);
+        transform.localPosition = RenderManager.Instance.GetPosition(layout.position, anchorIndex);
         GetComponent<RectTransform>().sizeDelta = new Vector2(layout.size.x, layout.size.y);
 
         _clickableArea.onClick.AddListener(OnClick);
 
-        _title = Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.titleTemplate);
+        _title = Instantiate(GammeDisplayManager.Instance.titleTemplate);
         _title.neverClickable = true;
         _title.anchorIndex = anchorIndex;
         _title.Group.blocksRaycasts = false;
@@ -78,9 +78,9 @@ public class GammeController : MonoBehaviour
         _title.transform.SetParent(transform.parent);
         _title.transform.localScale = Vector3.one;
 
-        LocalizedText.SetTextKey(_title.title, JMonoSingleton<ContentDesc>.Instance.desc.productLineList[gammeIndex].GetTitle());
-        LocalizedText.SetTextKey(_title.subTitle, JMonoSingleton<ContentDesc>.Instance.desc.productLineList[gammeIndex].GetSubTitle());
-        _title.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(layout.titlePosition, anchorIndex);
+        LocalizedText.SetTextKey(_title.title, ContentDesc.Instance.desc.productLineList[gammeIndex].GetTitle());
+        LocalizedText.SetTextKey(_title.subTitle, ContentDesc.Instance.desc.productLineList[gammeIndex].GetSubTitle());
+        _title.transform.localPosition = RenderManager.Instance.GetPosition(layout.titlePosition, anchorIndex);
 
         // If several free flowers match, the last one wins; a flower already under another tile is
         // taken. If none matches, _flower stays null and the reparenting below throws.
@@ -132,11 +132,11 @@ public class GammeController : MonoBehaviour
         // Two-tap flow. When the flower is not hovering, the first branch is skipped. The else
         // branch highlights, waits 0.5 s, then re-enters OnClick, which opens only if the flower
         // now reports Hover.
-        if (_flower.Hover && JMonoSingleton<GammeDisplayManager>.Instance.IsSlotAvailable(anchorIndex))
+        if (_flower.Hover && GammeDisplayManager.Instance.IsSlotAvailable(anchorIndex))
         {
             // Other product lines on this anchor fade out and are deactivated; other anchors are
             // untouched.
-            JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(anchorIndex, false);
+            RenderManager.Instance.EnableClicksOnScreen(anchorIndex, false);
 
             foreach(var gamme in _items)
             {
@@ -151,9 +151,9 @@ public class GammeController : MonoBehaviour
             _title.FadeTo(0, Timing.Settings.gammeFadeIn, null);
             _clickableArea.enabled = false;
         }
-        else if (!_flower.Hover && JMonoSingleton<GammeDisplayManager>.Instance.IsSlotAvailable(anchorIndex))
+        else if (!_flower.Hover && GammeDisplayManager.Instance.IsSlotAvailable(anchorIndex))
         {
-            JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(anchorIndex, false);
+            RenderManager.Instance.EnableClicksOnScreen(anchorIndex, false);
 
             var seq = DOTween.Sequence();
 
@@ -167,7 +167,7 @@ public class GammeController : MonoBehaviour
     void OnTransitionFinished()
     {
         HighLightEnabled = false;
-        JMonoSingleton<GammeDisplayManager>.Instance.StartDisplay(gammeIndex, anchorIndex);
+        GammeDisplayManager.Instance.StartDisplay(gammeIndex, anchorIndex);
     }
 
     public void FadeOut()

@@ -48,21 +48,21 @@ public class GammeDisplayController
     /// </summary>
     public GammeDisplayController(int productLineIndex, int anchorIndex)
     {
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(anchorIndex, false);
+        RenderManager.Instance.EnableClicksOnScreen(anchorIndex, false);
 
         _productLineindex = productLineIndex;
         _anchorIndex = anchorIndex;
         _root = new GameObject("ProductLine_" + (productLineIndex + 1)).transform;
-        _root.SetParent(JMonoSingleton<RenderManager>.Instance.contentRoot);
+        _root.SetParent(RenderManager.Instance.contentRoot);
         _root.localPosition = Vector3.zero;
         _root.localScale = Vector3.one;
-        _data = JMonoSingleton<ContentDesc>.Instance.desc.productLineList[productLineIndex];
+        _data = ContentDesc.Instance.desc.productLineList[productLineIndex];
 		
         CreateTitle();
         CreateLevel1();
         TimerReset();
 		
-        JMonoSingleton<LineManager>.Instance.Fade(anchorIndex, 0f);
+        LineManager.Instance.Fade(anchorIndex, 0f);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ public class GammeDisplayController
         if (_selectedTheme >= 0)
         {
             ExitTheme();
-            seq.AppendInterval(3f / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(_anchorIndex));
+            seq.AppendInterval(3f / GammeDisplayManager.Instance.TimeSpeedMultiplier(_anchorIndex));
         }
 
         // DisposeLevel1 uses this cursor to move out one theme per callback, so the loop queues
@@ -94,14 +94,14 @@ public class GammeDisplayController
             {
                 DisposeLevel1();
             });
-            seq.AppendInterval(Timing.Settings.themeCreationInterval / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(_anchorIndex));
+            seq.AppendInterval(Timing.Settings.themeCreationInterval / GammeDisplayManager.Instance.TimeSpeedMultiplier(_anchorIndex));
 		}
 		
-        seq.AppendInterval(2f / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(_anchorIndex));
+        seq.AppendInterval(2f / GammeDisplayManager.Instance.TimeSpeedMultiplier(_anchorIndex));
 		seq.AppendCallback(() =>
 		{
 			_title.Dispose();
-			JMonoSingleton<LineManager>.Instance.Fade(_anchorIndex, 1f);
+			LineManager.Instance.Fade(_anchorIndex, 1f);
 		});
 
 		seq.AppendInterval(0.5f);
@@ -128,7 +128,7 @@ public class GammeDisplayController
             {
                 // A level-2 grid with a theme holding 3 contents puts the chosen theme at
                 // imagePositions[0]. The other themes go to the corner positions.
-                LayoutGrid grid = JMonoSingleton<LayoutGridManager>.Instance.Layout(2, _data.themeList[_selectedTheme].contentList.Count);
+                LayoutGrid grid = LayoutGridManager.Instance.Layout(2, _data.themeList[_selectedTheme].contentList.Count);
                 int index = 0;
                 for (int i = 0; i < _themeList.Count; i++)
                 {
@@ -137,9 +137,9 @@ public class GammeDisplayController
                         // Clicks stay off while the theme moves to the front. CreateLevel2 runs
                         // when the move completes and clicks are turned back on once the contents
                         // have arrived.
-                        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, false);
+                        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, false);
                         _themeList[i].MoveToFront(
-                            JMonoSingleton<RenderManager>.Instance.GetPosition(
+                            RenderManager.Instance.GetPosition(
                                 grid.imagePositions[0],
                                 _anchorIndex
                             ),
@@ -150,7 +150,7 @@ public class GammeDisplayController
                     else
                     {
                         _themeList[i].MoveIdleToBack(
-                            JMonoSingleton<RenderManager>.Instance.GetPosition(
+                            RenderManager.Instance.GetPosition(
                                 grid.imageCornerPositions[index++],
                                 _anchorIndex
                             ),
@@ -175,7 +175,7 @@ public class GammeDisplayController
         if (contentIndex == _selectedContent) return;
 
         _selectedContent = contentIndex;
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, false);
+        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, false);
 
         // A content with a single slide opens its slideshow at once, with no move-to-front
         // animation. DisposeSlideShow checks the same condition to undo the matching branch.
@@ -190,7 +190,7 @@ public class GammeDisplayController
                 if (i == _selectedContent)
                 {
                     _contentList[i].MoveToFront(
-                        JMonoSingleton<RenderManager>.Instance.GetScreenCenter(_anchorIndex),
+                        RenderManager.Instance.GetScreenCenter(_anchorIndex),
                         CreateSlideShow
                     );
                 }
@@ -222,7 +222,7 @@ public class GammeDisplayController
     {
         TimerReset();
         if (nextGamme == _productLineindex) return;
-        JMonoSingleton<GammeDisplayManager>.Instance.SwitchDisplay(nextGamme, _anchorIndex);
+        GammeDisplayManager.Instance.SwitchDisplay(nextGamme, _anchorIndex);
     }
 
     /// <summary>
@@ -233,7 +233,7 @@ public class GammeDisplayController
     {
         var seq = DOTween.Sequence();
         _createThemeIndex = 0;
-        float delay = JMonoSingleton<GammeDisplayManager>.Instance.themeTemplate.CreationTime;
+        float delay = GammeDisplayManager.Instance.themeTemplate.CreationTime;
         for (var i = 0; i < _data.themeList.Count; i++)
         {
             seq.AppendCallback(() =>
@@ -247,7 +247,7 @@ public class GammeDisplayController
 		{
 			CreateChangeUniverseButton();
 			CreateLanguageChoice();
-			JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+			RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
 		});
     }
 
@@ -257,7 +257,7 @@ public class GammeDisplayController
     /// </summary>
     private void CreateNextTheme()
     {
-        var th = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.themeTemplate);
+        var th = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.themeTemplate);
         th.SetNameForDebug("Theme_" + (this._productLineindex + 1) + "_" + (this._createThemeIndex + 1));
         this._themeList.Add(th);
         th.themeIndex = _createThemeIndex;
@@ -268,11 +268,11 @@ public class GammeDisplayController
         // loaded.
         th.transform.localPosition = this._title.transform.localPosition;
 
-        Point pt = JMonoSingleton<LayoutGridManager>.Instance.Layout(1, _data.themeList.Count).imagePositions[_createThemeIndex];
+        Point pt = LayoutGridManager.Instance.Layout(1, _data.themeList.Count).imagePositions[_createThemeIndex];
         th.sizeFitter = pt.size * Vector2.one;
         th.InitTheme(
             _data.themeList[_createThemeIndex],
-            JMonoSingleton<RenderManager>.Instance.GetPosition(pt, _anchorIndex),
+            RenderManager.Instance.GetPosition(pt, _anchorIndex),
             this._title.transform,
             _anchorIndex,
             () =>
@@ -298,10 +298,10 @@ public class GammeDisplayController
     /// </summary>
     private void CreateLevel2()
     {
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, false);
+        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, false);
         CreateBackButton();
-        LayoutGrid grid = JMonoSingleton<LayoutGridManager>.Instance.Layout(2, _data.themeList[_selectedTheme].contentList.Count);
-        this._title.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(
+        LayoutGrid grid = LayoutGridManager.Instance.Layout(2, _data.themeList[_selectedTheme].contentList.Count);
+        this._title.transform.localPosition = RenderManager.Instance.GetPosition(
             grid.titlePosition, 
             _anchorIndex
         );
@@ -318,13 +318,13 @@ public class GammeDisplayController
         // their anchor. The reverse loop plus Insert(0) leaves both lists in ascending
         // contentIndex order.
         var lastController = UnityEngine.Object.Instantiate(
-            JMonoSingleton<GammeDisplayManager>.Instance.contentTemplate
+            GammeDisplayManager.Instance.contentTemplate
         );
         for (int i = list.Count - 1; i >= 0; i--)
         {
             var ctrl = i == 0 
                 ? lastController 
-                : UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.contentTemplate);
+                : UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.contentTemplate);
 
             ctrl.SetNameForDebug("Content_" + (this._productLineindex + 1) + "_" + (this._selectedTheme + 1) + "_" + (i + 1));
             _contentList.Insert(0, ctrl);
@@ -333,7 +333,7 @@ public class GammeDisplayController
             Parent(ctrl.transform);
             // All contents start at slot 0, where the selected theme stood, and move out to their
             // own slots.
-            ctrl.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(
+            ctrl.transform.localPosition = RenderManager.Instance.GetPosition(
                 grid.imagePositions[0],
                 _anchorIndex
             );
@@ -348,14 +348,14 @@ public class GammeDisplayController
             else
             {
                 ctrl.Init(list[i],
-                    JMonoSingleton<RenderManager>.Instance.GetPosition(grid.imagePositions[i], _anchorIndex),
+                    RenderManager.Instance.GetPosition(grid.imagePositions[i], _anchorIndex),
                     lastController.transform,
                     _anchorIndex,
                     () =>
                     {
                         ctrl.MoveIn(() =>
                         {
-                            JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+                            RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
                         }
                         );
                     }
@@ -370,7 +370,7 @@ public class GammeDisplayController
         // OnClick goes through.
         if (_contentControllers.Count == 1)
         {
-            JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+            RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
             _contentControllers[0].OnClick();
         }
         // The options and change-universe controls are raised above the new contents.
@@ -381,7 +381,7 @@ public class GammeDisplayController
 
     private void DisposeLevel2()
     {
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, false);
+        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, false);
 
         for (int i = 0; i < _contentControllers.Count; i++)
         {
@@ -396,7 +396,7 @@ public class GammeDisplayController
         // the themes return at once.
         if (_contentControllers.Count > 1)
         {
-            seq.AppendInterval(1f / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(_anchorIndex));
+            seq.AppendInterval(1f / GammeDisplayManager.Instance.TimeSpeedMultiplier(_anchorIndex));
         }
 
         // Copied into a local so the delayed callback keeps using this theme after SelectTheme has
@@ -405,8 +405,8 @@ public class GammeDisplayController
         seq.AppendCallback(() =>
         {
             UnityEngine.Object.Destroy(this._backButton.gameObject);
-            LayoutGrid grid = JMonoSingleton<LayoutGridManager>.Instance.Layout(1, _data.themeList.Count);
-            this._title.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(
+            LayoutGrid grid = LayoutGridManager.Instance.Layout(1, _data.themeList.Count);
+            this._title.transform.localPosition = RenderManager.Instance.GetPosition(
                 grid.titlePosition, 
                 _anchorIndex
             );
@@ -417,7 +417,7 @@ public class GammeDisplayController
                 {
                     _themeList[i].MoveFrontToIdle(() =>
                     {
-                        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+                        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
                     }
                     );
                 }
@@ -432,7 +432,7 @@ public class GammeDisplayController
 
     private void CreateTitle()
     {
-        this._title = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.titleTemplate);
+        this._title = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.titleTemplate);
         _title.SetNameForDebug("Title_" + (this._productLineindex + 1));
         _title.neverClickable = true;
         _title.Group.blocksRaycasts = false;
@@ -440,8 +440,8 @@ public class GammeDisplayController
         LocalizedText.SetTextKey(_title.title, _data.GetTitle());
         LocalizedText.SetTextKey(_title.subTitle, _data.GetSubTitle());
 
-        LayoutGrid grid = JMonoSingleton<LayoutGridManager>.Instance.Layout(1, _data.themeList.Count);
-        _title.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(
+        LayoutGrid grid = LayoutGridManager.Instance.Layout(1, _data.themeList.Count);
+        _title.transform.localPosition = RenderManager.Instance.GetPosition(
             grid.titlePosition, 
             _anchorIndex
         );
@@ -449,10 +449,10 @@ public class GammeDisplayController
 
     private void CreateChangeUniverseButton()
     {
-        _changeUniverse = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.changeButton);
+        _changeUniverse = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.changeButton);
         Parent(_changeUniverse.transform);
-        _changeUniverse.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetPosition(
-            JMonoSingleton<LayoutGridManager>.Instance.changeUniverseButton, 
+        _changeUniverse.transform.localPosition = RenderManager.Instance.GetPosition(
+            LayoutGridManager.Instance.changeUniverseButton, 
             _anchorIndex
         );
         
@@ -463,18 +463,18 @@ public class GammeDisplayController
 
     private void CreateLanguageChoice()
     {
-        if (!JMonoSingleton<GammeDisplayManager>.Instance.enableLanguageSwitchButton) return;
+        if (!GammeDisplayManager.Instance.enableLanguageSwitchButton) return;
 
-        _options = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.optionsTemplate);
+        _options = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.optionsTemplate);
         _options.name = "Options_" + _anchorIndex;
         _options.anchorIndex = _anchorIndex;
         Parent(_options.transform);
-        _options.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetScreenCenter(_anchorIndex);
+        _options.transform.localPosition = RenderManager.Instance.GetScreenCenter(_anchorIndex);
     }
 
     void CreateBackButton()
     {
-        this._backButton = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.backButton);
+        this._backButton = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.backButton);
         _backButton.transform.SetParent(_themeList[_selectedTheme].transform.parent);
         _backButton.transform.localScale = Vector3.one;
         // The back button takes the position of the theme after the selected one, wrapping to the
@@ -484,8 +484,8 @@ public class GammeDisplayController
         _backButton.onClick.AddListener(ExitTheme);
 
         Wiggle wb = _backButton.gameObject.AddComponent<Wiggle>();
-        wb.radius = JMonoSingleton<Main>.Instance.settings.wiggleRadius;
-        wb.distanceLimit = JMonoSingleton<Main>.Instance.settings.wiggleDistance;
+        wb.radius = Main.Instance.settings.wiggleRadius;
+        wb.distanceLimit = Main.Instance.settings.wiggleDistance;
 
         // Lines that pointed at the themes now pushed to the back are redirected to the back
         // button.
@@ -493,9 +493,9 @@ public class GammeDisplayController
         {
             if (_themeList[i].themeIndex != _selectedTheme)
             {
-                for (int k = 0; k < JMonoSingleton<LineManager>.Instance.UsedLines.Count; k++)
+                for (int k = 0; k < LineManager.Instance.UsedLines.Count; k++)
                 {
-                    var line = JMonoSingleton<LineManager>.Instance.UsedLines[k];
+                    var line = LineManager.Instance.UsedLines[k];
                     if (line.target == _themeList[i].transform)
                     {
                         line.ChangeTarget(_backButton.transform);
@@ -507,24 +507,24 @@ public class GammeDisplayController
     
     private void CreateSlideShow()
     {
-        _slideShow = UnityEngine.Object.Instantiate(JMonoSingleton<GammeDisplayManager>.Instance.slideShowTemplate);
+        _slideShow = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.slideShowTemplate);
         Parent(_slideShow.transform);
-        _slideShow.transform.localPosition = JMonoSingleton<RenderManager>.Instance.GetScreenCenter(_anchorIndex);
+        _slideShow.transform.localPosition = RenderManager.Instance.GetScreenCenter(_anchorIndex);
         _slideShow.transform.localScale = Vector3.one;
         _slideShow.OnExit = DisposeSlideShow;
         _slideShow.Init(this._contentList[_selectedContent].Content, _anchorIndex);
         // Hides the change-universe button while the slideshow is open. DisposeSlideShow scales it
         // back to 1.
         _changeUniverse.transform.DOScale(0, 0.2f);
-        JMonoSingleton<RenderManager>.Instance.InsertFilter(_slideShow.transform, _anchorIndex, DisposeSlideShow);
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+        RenderManager.Instance.InsertFilter(_slideShow.transform, _anchorIndex, DisposeSlideShow);
+        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
     }
 
     void DisposeSlideShow()
     {
         _changeUniverse.transform.DOScale(1, 0.2f);
-        JMonoSingleton<RenderManager>.Instance.RemoveFilter(_slideShow.transform);
-        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, false);
+        RenderManager.Instance.RemoveFilter(_slideShow.transform);
+        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, false);
 
         if (_slideShow != null) _slideShow.Dispose();
 
@@ -544,7 +544,7 @@ public class GammeDisplayController
                     }
                     else
                     {
-                        JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+                        RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
                     }
                 });
                 continue;
@@ -563,7 +563,7 @@ public class GammeDisplayController
                 }
                 else
                 {
-                    JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(_anchorIndex, true);
+                    RenderManager.Instance.EnableClicksOnScreen(_anchorIndex, true);
                 }
             });
         }
@@ -579,7 +579,7 @@ public class GammeDisplayController
     {
         if (duration < 0)
         {
-            duration = JMonoSingleton<Main>.Instance.settings.timeBeforeGammeExit;
+            duration = Main.Instance.settings.timeBeforeGammeExit;
         }
         this._timer = new CountDownTimer(duration);
         _timer.OnFinished += OnTimeOut;
@@ -590,7 +590,7 @@ public class GammeDisplayController
     {
         // Passes this product line's own index, so the timeout goes through the manager's normal
         // switch path.
-        JMonoSingleton<GammeDisplayManager>.Instance.SwitchDisplay(_productLineindex, _anchorIndex);
+        GammeDisplayManager.Instance.SwitchDisplay(_productLineindex, _anchorIndex);
     }
 
     public bool UpdateTimer()

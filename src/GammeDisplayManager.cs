@@ -59,7 +59,7 @@ public class GammeDisplayManager : JMonoSingleton<GammeDisplayManager>
         }
         for (int i = 0; i < _displays.Length; i++)
         {
-            JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(i, true);
+            RenderManager.Instance.EnableClicksOnScreen(i, true);
         }
         Main.ResetTimer(Main.Instance.ShowVideo);
     }
@@ -119,7 +119,7 @@ public class GammeDisplayManager : JMonoSingleton<GammeDisplayManager>
                         gamme.gameObject.SetActive(true);
                     }
                 }
-                JMonoSingleton<RenderManager>.Instance.EnableClicksOnScreen(anchorIndex, true);
+                RenderManager.Instance.EnableClicksOnScreen(anchorIndex, true);
             }
         });
     }

@@ -54,7 +54,7 @@ public class ImageItemController : ItemController
 			OnDestroy();
 			_loadedTexture = null;
 		}
-		JMonoSingleton<AssetLoader>.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), new AssetLoader.OnLoaded(this.OnImageLoaded));
+		AssetLoader.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), new AssetLoader.OnLoaded(this.OnImageLoaded));
 	}
 
 	protected void SetLocalizedTitle(string key)
@@ -97,7 +97,7 @@ public class ImageItemController : ItemController
     {
         if (_loadedTexture != null)
         {
-            JMonoSingleton<AssetLoader>.Instance.Release(_loadedTexture);
+            AssetLoader.Instance.Release(_loadedTexture);
         }
     }
 }

@@ -19,8 +19,8 @@ public class ItemController : FadeController
     protected void AddWiggle()
     {
         Wiggle wb = this.gameObject.AddComponent<Wiggle>();
-        wb.radius = JMonoSingleton<Main>.Instance.settings.wiggleRadius;
-		wb.distanceLimit = JMonoSingleton<Main>.Instance.settings.wiggleDistance;		
+        wb.radius = Main.Instance.settings.wiggleRadius;
+		wb.distanceLimit = Main.Instance.settings.wiggleDistance;		
     }
 
     protected void RemoveWiggle()

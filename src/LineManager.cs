@@ -112,7 +112,7 @@ public class LineManager : JMonoSingleton<LineManager>
     {
         var point = new GameObject("BgLinePoint");
         point.transform.SetParent(transform);
-        point.transform.position = JMonoSingleton<RenderManager>.Instance.GetPosition(p);
+        point.transform.position = RenderManager.Instance.GetPosition(p);
         _bgPoints.Add(point);
         return point.transform;
     }

@@ -19,11 +19,11 @@ public class LocalizedText : MonoBehaviour
 		{
 			_text = GetComponent<Text>();
 		}
-		if (JMonoSingleton<LocalizationManager>.Instance.currentLanguage.Length != 2) return;
+		if (LocalizationManager.Instance.currentLanguage.Length != 2) return;
 		// The screen side decides the language: negative world x uses the first language,
 		// otherwise the second. The method returns early unless exactly two languages are set.
-		string language = JMonoSingleton<LocalizationManager>.Instance.currentLanguage[transform.position.x < 0 ? 0 : 1];
-		_text.text = JMonoSingleton<LocalizationManager>.Instance.Get(this.key, language);
+		string language = LocalizationManager.Instance.currentLanguage[transform.position.x < 0 ? 0 : 1];
+		_text.text = LocalizationManager.Instance.Get(this.key, language);
 	}
 
 	/// <summary>

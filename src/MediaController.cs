@@ -37,7 +37,7 @@ public class MediaController : MonoBehaviour {
     public virtual void Start()
     {
         // Registers with RenderManager using Exit as a callback; Dispose removes the registration.
-        JMonoSingleton<RenderManager>.Instance.InsertFilter(transform, anchorIndex, Exit);
+        RenderManager.Instance.InsertFilter(transform, anchorIndex, Exit);
     }
 
     void Exit()
@@ -83,7 +83,7 @@ public class MediaController : MonoBehaviour {
 
     public void Dispose()
     {
-        JMonoSingleton<RenderManager>.Instance.RemoveFilter(transform);
+        RenderManager.Instance.RemoveFilter(transform);
         _group.DOFade(0, fadeTime).OnComplete(delegate () { Destroy(this.gameObject); });
     }
 }

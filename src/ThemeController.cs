@@ -46,7 +46,7 @@ public class ThemeController : ImageItemController {
 
 		// Takes a line from the pool; MoveOut pushes it back, so every MoveIn must be paired with
 		// one MoveOut.
-		_line = JMonoSingleton<LineManager>.Instance.PopLine(1);
+		_line = LineManager.Instance.PopLine(1);
 		_line.anchor = _anchor;
 		_line.target = this.transform;
 		// Starts at zero scale so the node grows only after the line has reached it.
@@ -70,14 +70,14 @@ public class ThemeController : ImageItemController {
 		Sequence mySequence = DOTween.Sequence();
 		// Durations are divided by the per-anchor speed multiplier, so a zero multiplier would
 		// give infinite durations.
-		mySequence.AppendCallback(delegate(){ FadeTo(0, Timing.Settings.themeScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)); });
-        mySequence.Append(transform.DOScale(0, Timing.Settings.themeScaleIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)));
-        mySequence.Append(transform.DOLocalMove(_anchor.localPosition, Timing.Settings.themeLineExtension / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)));
+		mySequence.AppendCallback(delegate(){ FadeTo(0, Timing.Settings.themeScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)); });
+        mySequence.Append(transform.DOScale(0, Timing.Settings.themeScaleIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)));
+        mySequence.Append(transform.DOLocalMove(_anchor.localPosition, Timing.Settings.themeLineExtension / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)));
 
         // Returning the line and destroying the node come last, after the node is back at the
         // anchor.
         mySequence.AppendCallback(delegate () {
-			JMonoSingleton<LineManager>.Instance.PushLine(_line);
+			LineManager.Instance.PushLine(_line);
 			Destroy(this.gameObject);
 		});
 	}
@@ -96,11 +96,11 @@ public class ThemeController : ImageItemController {
 	}
 
 	public void MoveBackToIdle(){
-        transform.DOLocalMove(_idlePosition, Timing.Settings.themeToBackground / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(delegate(){ AddWiggle(); });
+        transform.DOLocalMove(_idlePosition, Timing.Settings.themeToBackground / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(delegate(){ AddWiggle(); });
 
-        FadeTo(1, Timing.Settings.themeToBackground / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
-		transform.DOScale(1, Timing.Settings.themeToBackground / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
-		DOTween.To(()=> _line.lineOpacity , x => _line.lineOpacity = x, 1f, Timing.Settings.themeToBackground / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex));
+        FadeTo(1, Timing.Settings.themeToBackground / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
+		transform.DOScale(1, Timing.Settings.themeToBackground / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
+		DOTween.To(()=> _line.lineOpacity , x => _line.lineOpacity = x, 1f, Timing.Settings.themeToBackground / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex));
     }
 
 	public void MoveToFront(Vector3 position, Vector2 sizeFitter, TweenCallback onFinished){
@@ -123,6 +123,6 @@ public class ThemeController : ImageItemController {
 		DOTween.To(()=> rt.sizeDelta, x => rt.sizeDelta = x, multiplier * new Vector2(_loadedTexture.width, _loadedTexture.height), Timing.Settings.themeToFront);
 
         // The wiggle is restored before the callback runs.
-        transform.DOLocalMove(_targetPosition, Timing.Settings.themeToFront / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(delegate () { AddWiggle(); if (callback != null) callback(); });
+        transform.DOLocalMove(_targetPosition, Timing.Settings.themeToFront / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex)).OnComplete(delegate () { AddWiggle(); if (callback != null) callback(); });
 	}
 }

@@ -25,7 +25,7 @@ public class ThumbnailController : JMonoBehaviour, IPointerClickHandler {
 			// A null path keeps the texture already assigned and sizes the cell height from its
 			// aspect ratio.
 			Debug.Log (AssetLocator.ResolvePath ("$data/" + path));
-			JMonoSingleton<AssetLoader>.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), OnThumbLoaded);
+			AssetLoader.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), OnThumbLoaded);
 			// Kept transparent until the load callback fades it in.
 			img.color = new Color(0, 0, 0, 0);
 		}
@@ -63,7 +63,7 @@ public class ThumbnailController : JMonoBehaviour, IPointerClickHandler {
 	void OnDestroy(){
 		// Returns the loaded texture to the loader when the thumbnail is destroyed.
 		if (img.texture != null)
-			JMonoSingleton<AssetLoader>.Instance.Release(img.texture);
+			AssetLoader.Instance.Release(img.texture);
 	}
 
 	public void OnPointerClick(PointerEventData eventData){

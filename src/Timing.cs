@@ -33,6 +33,6 @@ public class Timing
 	/// Read on every use, so it needs the GammeDisplayManager singleton to exist.
 	/// </summary>
 	public static Timing Settings { 
-		get { return JMonoSingleton<GammeDisplayManager>.Instance.Time; }
+		get { return GammeDisplayManager.Instance.Time; }
 	}
 }

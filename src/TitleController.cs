@@ -27,7 +27,7 @@ public class TitleController : ItemController {
     }
 
 	public override void Dispose(){
-        FadeTo(0, Timing.Settings.titleFadeIn / JMonoSingleton<GammeDisplayManager>.Instance.TimeSpeedMultiplier(anchorIndex), delegate(){
+        FadeTo(0, Timing.Settings.titleFadeIn / GammeDisplayManager.Instance.TimeSpeedMultiplier(anchorIndex), delegate(){
 			Destroy(this.gameObject);
 		});
 	}

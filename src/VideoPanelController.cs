@@ -32,7 +32,7 @@ public class VideoPanelController : MediaController {
         LoadSrt();
         // Reloads the subtitles whenever the language changes; the handler is removed in
         // OnDestroy.
-        JMonoSingleton<LocalizationManager>.Instance.OnLanguageChanged += LoadSrt;
+        LocalizationManager.Instance.OnLanguageChanged += LoadSrt;
 
         _video.Load("file://" + AssetLocator.ResolvePath("$data/" + path));
         // Shrinks the panel on one axis to the video's ratio, so the video is letterboxed inside
@@ -73,16 +73,16 @@ public class VideoPanelController : MediaController {
         string path = AssetLocator.ResolvePath("$data/" + this.path);
         // The subtitle file sits next to the video as name_language.srt; for example clip.mp4
         // becomes clip_en.srt. If no such file exists, no subtitles are shown.
-        path = path.Substring(0, path.LastIndexOf('.')) + "_" + JMonoSingleton<LocalizationManager>.Instance.currentLanguage[anchorIndex] + ".srt";
+        path = path.Substring(0, path.LastIndexOf('.')) + "_" + LocalizationManager.Instance.currentLanguage[anchorIndex] + ".srt";
         _srt = File.Exists(path) ? new SRTReader(path) : null;
         if(srtText != null)
-            srtText.fontSize = JMonoSingleton<Main>.Instance.settings.subtitlesFontSize;
+            srtText.fontSize = Main.Instance.settings.subtitlesFontSize;
     }
 
     void Update()
     {
         // Resets the idle timer on every frame while a video panel exists.
-        JMonoSingleton<GammeDisplayManager>.Instance.TimerReset(anchorIndex);
+        GammeDisplayManager.Instance.TimerReset(anchorIndex);
 
         if (progress != null)
         {
@@ -100,6 +100,6 @@ public class VideoPanelController : MediaController {
 
     void OnDestroy()
     {
-        JMonoSingleton<LocalizationManager>.Instance.OnLanguageChanged -= LoadSrt;
+        LocalizationManager.Instance.OnLanguageChanged -= LoadSrt;
     }
 }
