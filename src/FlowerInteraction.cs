@@ -181,7 +181,7 @@ public class FlowerInteraction : MonoBehaviour
         // With zero frames ahead, EndOfLoop fires on the real last frame and not early.
         vTransition.endOfLoopAheadFrameCount = 0;
         // This replaces any earlier handler, so only the latest callback runs.
-        vTransition.EndOfLoop = new Action(() =>
+        vTransition.EndOfLoop = () =>
         {
             transition.gameObject.SetActive(false);
             // Puts the clip back where it started, so the next transition begins from the same
@@ -208,7 +208,7 @@ public class FlowerInteraction : MonoBehaviour
             {
                 callback();
             }
-        });
+        };
         vTransition.Play();
 
         // The start position is stored once, at the first transition; a real start at exactly the

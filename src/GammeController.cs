@@ -158,8 +158,7 @@ public class GammeController : MonoBehaviour
             var seq = DOTween.Sequence();
 
             HighLight(true);
-            float seconds = 0.5f;
-            seq.AppendInterval(seconds);
+            seq.AppendInterval(0.5f);
             seq.AppendCallback(() => { OnClick(); });
         }
     }

@@ -21,15 +21,15 @@ public class GammeDisplayController
     private int _productLineindex;
     private CountDownTimer _timer;
 
-    private System.Collections.Generic.List<ThemeController> _themeList = new List<ThemeController>();
+    private List<ThemeController> _themeList = new List<ThemeController>();
     private int _createThemeIndex;
     private ChangeUniverseController _changeUniverse;
     private Button _backButton;
-    private System.Collections.Generic.List<ContentController> _contentControllers;
+    private List<ContentController> _contentControllers;
 
     private int _disposeThemeIndex;
-    public UnityEngine.UI.RawImage glitteringFlowerBackground;
-    private System.Collections.Generic.List<ContentController> _contentList = new List<ContentController>();
+    public RawImage glitteringFlowerBackground;
+    private List<ContentController> _contentList = new List<ContentController>();
     private SlideShowController _slideShow;
 
     private int _selectedTheme = -1;

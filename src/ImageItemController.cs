@@ -54,7 +54,7 @@ public class ImageItemController : ItemController
 			OnDestroy();
 			_loadedTexture = null;
 		}
-		AssetLoader.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), new AssetLoader.OnLoaded(this.OnImageLoaded));
+		AssetLoader.Instance.LoadImage(AssetLocator.ResolvePath("$data/" + path), OnImageLoaded);
 	}
 
 	protected void SetLocalizedTitle(string key)

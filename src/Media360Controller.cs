@@ -24,7 +24,7 @@ public class Media360Controller : MediaController, IEventSystemHandler, IDragHan
 
 	public override void Start()
 	{
-		_root360 = Instantiate(root360template) as Transform;
+		_root360 = Instantiate(root360template);
 		_renderCam = _root360.GetComponentInChildren<Camera>();
 		_renderCube = _root360.GetComponentInChildren<Renderer>();
 		// Copies the shared material so that setting "_Y" and mainTexture on this panel leaves
@@ -72,7 +72,7 @@ public class Media360Controller : MediaController, IEventSystemHandler, IDragHan
 			showProgress = false;
 			var newLoaded = new Texture2D(2, 2, TextureFormat.ARGB32, false);
 			newLoaded.LoadImage(System.IO.File.ReadAllBytes(AssetLocator.ResolvePath("$data/" + path)));
-			OnImageLoaded(newLoaded as Texture, 0);
+			OnImageLoaded(newLoaded, 0);
 		}
 		base.Start();
 	}
@@ -83,7 +83,7 @@ public class Media360Controller : MediaController, IEventSystemHandler, IDragHan
 		{
 			progress.transform.parent.gameObject.SetActive(showProgress);
 			if (showProgress && _video != null && _video.GetDuration() > 0)
-				progress.fillAmount = (float)_video.GetSeekPosition() / (float)_video.GetDuration();
+				progress.fillAmount = (float)_video.GetSeekPosition() / _video.GetDuration();
 			// While a progress image is assigned, the idle timer is reset every frame, so the
 			// station never times out while this panel exists.
 			GammeDisplayManager.Instance.TimerReset(anchorIndex);
@@ -121,7 +121,7 @@ public class Media360Controller : MediaController, IEventSystemHandler, IDragHan
 		GammeDisplayManager.Instance.TimerReset(anchorIndex);
 		// Divides the drag by the render texture size so look speed is in texture fractions; a 96
 		// px drag on a 960 px texture gives 0.1.
-		Vector2 delta = new Vector2((float)eventData.delta.x / _renderCam.targetTexture.width, (float)eventData.delta.y / _renderCam.targetTexture.height);
+		Vector2 delta = new Vector2(eventData.delta.x / _renderCam.targetTexture.width, eventData.delta.y / _renderCam.targetTexture.height);
 		_lookAroundCam.OnDrag(delta);
 	}
 

@@ -34,7 +34,7 @@ public class OptionsController : MonoBehaviour
 
 	Button Spawn(Button b)
 	{
-		var newGO = Instantiate(b) as Button;
+		var newGO = Instantiate(b);
 		newGO.transform.SetParent(b.transform.parent);
 		newGO.transform.localPosition = b.transform.localPosition;
 		newGO.transform.localScale = b.transform.localScale;

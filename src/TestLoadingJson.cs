@@ -1,6 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using Image = ImageUtils.ImageSize;
 
 [System.Serializable]
 public class Simple
