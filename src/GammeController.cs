@@ -17,7 +17,7 @@ public class GammeController : MonoBehaviour
     private FlowerInteraction _flower;
     public FlowerInteraction Flower { get { return _flower; } }
 
-    private float _hightlightedTimer;
+    private float _highlightedTimer;
     private bool _isHighLighted;
     private bool _highLightEnabled;
     private float _highlightedFullTime = 1.5f;
@@ -117,10 +117,10 @@ public class GammeController : MonoBehaviour
         }
 
         // The highlight expires 1.5 s after the last HighLight(true).
-        if (_hightlightedTimer > 0f && _isHighLighted)
+        if (_highlightedTimer > 0f && _isHighLighted)
         {
-            _hightlightedTimer -= Time.deltaTime;
-            if (_hightlightedTimer <= 0)
+            _highlightedTimer -= Time.deltaTime;
+            if (_highlightedTimer <= 0)
             {
                 HighLight(false);
             }
@@ -221,11 +221,11 @@ public class GammeController : MonoBehaviour
 
         if (state)
         {
-            _hightlightedTimer = _highlightedFullTime;
+            _highlightedTimer = _highlightedFullTime;
         }
         else
         {
-            _hightlightedTimer = 0;
+            _highlightedTimer = 0;
         }
 
         // OnHover fires only on a change, but every HighLight(true) restarts the timer.

@@ -18,7 +18,7 @@ public class GammeDisplayController
     private OptionsController _options;
     private Transform _root;
     private int _anchorIndex;
-    private int _productLineindex;
+    private int _productLineIndex;
     private CountDownTimer _timer;
 
     private List<ThemeController> _themeList = new List<ThemeController>();
@@ -39,7 +39,7 @@ public class GammeDisplayController
 
     public int ProductLineIndex
     {
-        get { return _productLineindex; }
+        get { return _productLineIndex; }
     }
 
     /// <summary>
@@ -50,7 +50,7 @@ public class GammeDisplayController
     {
         RenderManager.Instance.EnableClicksOnScreen(anchorIndex, false);
 
-        _productLineindex = productLineIndex;
+        _productLineIndex = productLineIndex;
         _anchorIndex = anchorIndex;
         _root = new GameObject("ProductLine_" + (productLineIndex + 1)).transform;
         _root.SetParent(RenderManager.Instance.contentRoot);
@@ -221,7 +221,7 @@ public class GammeDisplayController
     public void SwitchToGamme(int nextGamme, int anchorIndex)
     {
         TimerReset();
-        if (nextGamme == _productLineindex) return;
+        if (nextGamme == _productLineIndex) return;
         GammeDisplayManager.Instance.SwitchDisplay(nextGamme, _anchorIndex);
     }
 
@@ -258,7 +258,7 @@ public class GammeDisplayController
     private void CreateNextTheme()
     {
         var th = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.themeTemplate);
-        th.SetNameForDebug("Theme_" + (this._productLineindex + 1) + "_" + (this._createThemeIndex + 1));
+        th.SetNameForDebug("Theme_" + (this._productLineIndex + 1) + "_" + (this._createThemeIndex + 1));
         this._themeList.Add(th);
         th.themeIndex = _createThemeIndex;
         th.contentIndex = 0;
@@ -326,7 +326,7 @@ public class GammeDisplayController
                 ? lastController 
                 : UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.contentTemplate);
 
-            ctrl.SetNameForDebug("Content_" + (this._productLineindex + 1) + "_" + (this._selectedTheme + 1) + "_" + (i + 1));
+            ctrl.SetNameForDebug("Content_" + (this._productLineIndex + 1) + "_" + (this._selectedTheme + 1) + "_" + (i + 1));
             _contentList.Insert(0, ctrl);
             ctrl.themeIndex = _selectedTheme;
             ctrl.contentIndex = i;
@@ -433,7 +433,7 @@ public class GammeDisplayController
     private void CreateTitle()
     {
         this._title = UnityEngine.Object.Instantiate(GammeDisplayManager.Instance.titleTemplate);
-        _title.SetNameForDebug("Title_" + (this._productLineindex + 1));
+        _title.SetNameForDebug("Title_" + (this._productLineIndex + 1));
         _title.neverClickable = true;
         _title.Group.blocksRaycasts = false;
         Parent(_title.transform);
@@ -458,7 +458,7 @@ public class GammeDisplayController
         
         _changeUniverse.SwitchUniverseCallback = SwitchToGamme;
         _changeUniverse.anchorIndex = _anchorIndex;
-        _changeUniverse.currentGammeindex = _productLineindex;
+        _changeUniverse.currentGammeindex = _productLineIndex;
     }
 
     private void CreateLanguageChoice()
@@ -590,7 +590,7 @@ public class GammeDisplayController
     {
         // Passes this product line's own index, so the timeout goes through the manager's normal
         // switch path.
-        GammeDisplayManager.Instance.SwitchDisplay(_productLineindex, _anchorIndex);
+        GammeDisplayManager.Instance.SwitchDisplay(_productLineIndex, _anchorIndex);
     }
 
     public bool UpdateTimer()

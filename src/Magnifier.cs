@@ -22,15 +22,15 @@ public class Magnifier : MonoBehaviour
     public float tooltipInTime;
     public float outTime;
 
-    Material _m;
-    Vector4 _v;
+    Material _material;
+    Vector4 _scale;
     private void Awake()
     {
         // Uses a copy so that setting the tint and _Scale does not change the shared material
         // asset.
-        _m = Instantiate( circle.material);
-        circle.material = _m;
-        _v = _m.GetVector("_Scale");
+        _material = Instantiate( circle.material);
+        circle.material = _material;
+        _scale = _material.GetVector("_Scale");
     }
 
     public void FadeIn()
@@ -42,7 +42,7 @@ public class Magnifier : MonoBehaviour
         gameObject.SetActive(true);
         GetComponent<CanvasGroup>().alpha = 1;
 
-        _m.color = tint;
+        _material.color = tint;
 
         transform.localScale = inScale * Vector3.one;
 
@@ -78,13 +78,13 @@ public class Magnifier : MonoBehaviour
 
         // Offsets in image space are mapped to UV space with 0.5 as the centre. A circle 50 units
         // right of centre on a 200 wide image gives x = 0.75.
-        _v.x = .5f + diffCircle.x / imageToZoom.rectTransform.sizeDelta.x;
-        _v.y = .5f + diffCircle.y / imageToZoom.rectTransform.sizeDelta.y;
+        _scale.x = .5f + diffCircle.x / imageToZoom.rectTransform.sizeDelta.x;
+        _scale.y = .5f + diffCircle.y / imageToZoom.rectTransform.sizeDelta.y;
         // The lens size as a share of the image, scaled with the magnifier: 0.5 scale times 100
         // over 400 gives 0.25.
-        _v.z = transform.localScale.x * circle.rectTransform.sizeDelta.x / imageToZoom.rectTransform.sizeDelta.x;
-        _v.w = transform.localScale.y * circle.rectTransform.sizeDelta.y / imageToZoom.rectTransform.sizeDelta.y;
+        _scale.z = transform.localScale.x * circle.rectTransform.sizeDelta.x / imageToZoom.rectTransform.sizeDelta.x;
+        _scale.w = transform.localScale.y * circle.rectTransform.sizeDelta.y / imageToZoom.rectTransform.sizeDelta.y;
 
-        _m.SetVector("_Scale", _v);
+        _material.SetVector("_Scale", _scale);
     }
 }

@@ -4,7 +4,7 @@ using System.IO;
 public class Resize{
 	private string [] _excludeList;
 	private Vector2 _maxSize = new Vector2(700,540);
-	private int _jpg = 90;
+	private int _jpgQuality = 90;
 	private Texture2D _texture;
 
 	public Resize(){
@@ -13,7 +13,7 @@ public class Resize{
 	public void ProcessFolder(string path, Vector2 maxSize, int jpgQuality, string[] excludeList){
 		_excludeList = excludeList;
 		_maxSize = maxSize;
-		_jpg = jpgQuality;
+		_jpgQuality = jpgQuality;
 		// A 1x1 placeholder reused for every file; LoadImage replaces its size and pixels, and it
 		// is destroyed once the whole tree is done.
 		_texture = new Texture2D (1, 1, TextureFormat.RGB24, true);
@@ -43,7 +43,7 @@ public class Resize{
 				_texture.LoadImage (File.ReadAllBytes (s));
 				TextureScale.Bilinear (_texture, Mathf.FloorToInt(newSz.x), Mathf.FloorToInt(newSz.y));
 				// Overwrites the source file in place, so the original pixels are gone.
-				File.WriteAllBytes (s, isJpg ? _texture.EncodeToJPG (_jpg) : _texture.EncodeToPNG ());
+				File.WriteAllBytes (s, isJpg ? _texture.EncodeToJPG (_jpgQuality) : _texture.EncodeToPNG ());
 			}
 		}
 		foreach (string folder in Directory.GetDirectories(path))

@@ -127,13 +127,12 @@ public class ScrollViewSnap: MonoBehaviour, IEventSystemHandler, IDragHandler, I
 	int FindNearest()
 	{
 		int nearest = 0;
-		float nearestSqrDist = 1000000f;
+		float nearestDistance = 1000000f;
 		for (int i = 0; i < _container.childCount; ++i)
 		{
-			// Despite the name this is a plain horizontal distance, not squared; slides more than
-			// 1000000 away are never picked.
-			float sqrDist = Mathf.Abs(_scrollRect.transform.position.x - _container.GetChild(i).position.x);
-			if (sqrDist < nearestSqrDist) { nearestSqrDist = sqrDist; nearest = i;}
+			// A plain horizontal distance; slides more than 1000000 away are never picked.
+			float distance = Mathf.Abs(_scrollRect.transform.position.x - _container.GetChild(i).position.x);
+			if (distance < nearestDistance) { nearestDistance = distance; nearest = i;}
 		}
 		return nearest;
 	}

@@ -99,7 +99,7 @@ public class VideoSequence
 
     public void Play()
     {
-        _start = 0;
+        _elapsed = 0;
         _startFrame = _frame;
         LoadFrame();
 
@@ -114,7 +114,7 @@ public class VideoSequence
     // end of loop hook
     public Action EndOfLoop;
 
-    float _start;
+    float _elapsed;
     private bool _playing;
 
     public bool forceBlit;
@@ -129,15 +129,15 @@ public class VideoSequence
 
         if (_playing)
         {
-            _start += Time.deltaTime;
+            _elapsed += Time.deltaTime;
 
             // With 25 fps over 50 frames, elapsed time wraps every 2 seconds.
-            if (loop && _start > (maxFrame - minFrame) / fps)
+            if (loop && _elapsed > (maxFrame - minFrame) / fps)
             {
-                _start -= (maxFrame - minFrame) / fps;
+                _elapsed -= (maxFrame - minFrame) / fps;
             }
 
-            int tFrame =  Mathf.FloorToInt(_start * fps);
+            int tFrame =  Mathf.FloorToInt(_elapsed * fps);
             int index = _startFrame + (backwards ? - tFrame : tFrame);
 
             if (!loop)
