@@ -52,7 +52,7 @@ public class FlowerInteraction : MonoBehaviour
         vTransition.forceBlit = Main.Instance.settings.forceUlpoadToVram;
 
         // The transition height is fixed at 540; only its width comes from settings.
-        transition.rectTransform.sizeDelta = new Vector2(settings.transitionSize, 540);
+        transition.rectTransform.sizeDelta = new Vector2(settings.transitionSize, RenderManager.SCREEN_HEIGHT);
         transition.transform.localPosition = new Vector3(settings.offsetX, settings.offsetY);
         flower.rectTransform.sizeDelta = settings.loopSize * Vector2.one;
         vLoop.path = settings.loopPath;

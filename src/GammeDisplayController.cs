@@ -196,7 +196,7 @@ public class GammeDisplayController
                 }
                 else
                 {
-                    _contentList[i].FadeTo(0.5f, 1f);
+                    _contentList[i].FadeTo(0.5f, ContentController.FADE_TIME);
                 }
             }
         }
@@ -549,7 +549,7 @@ public class GammeDisplayController
                 });
                 continue;
             }
-            _contentList[i].FadeTo(1f, 1f);
+            _contentList[i].FadeTo(1f, ContentController.FADE_TIME);
         }
         if (_contentList[_selectedContent].Content.slideList.Count == 1)
         {

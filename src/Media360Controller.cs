@@ -33,7 +33,7 @@ public class Media360Controller : MediaController, IEventSystemHandler, IDragHan
 		_lookAroundCam = _renderCam.GetComponent<LookAround>();
 		// Renders at a fixed height of 540 px; width follows aspectRatio, so the default 1.7777
 		// gives a 960x540 texture.
-		_renderCam.targetTexture = new RenderTexture(Mathf.RoundToInt(540 * aspectRatio), 540, 0, RenderTextureFormat.ARGB32);
+		_renderCam.targetTexture = new RenderTexture(Mathf.RoundToInt(RenderManager.SCREEN_HEIGHT * aspectRatio), RenderManager.SCREEN_HEIGHT, 0, RenderTextureFormat.ARGB32);
 		img.texture = _renderCam.targetTexture;
 
 		if (isVideo360)

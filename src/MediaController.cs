@@ -68,7 +68,7 @@ public class MediaController : MonoBehaviour {
 				yield return new WaitForEndOfFrame();
 			}
 			// Scales the panel until its height is 540 units; a 270-high panel gets scale 2.
-			scale = 540f / GetComponent<RectTransform>().sizeDelta.y;
+			scale = RenderManager.SCREEN_HEIGHT / GetComponent<RectTransform>().sizeDelta.y;
         }
         else
         {
