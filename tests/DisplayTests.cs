@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 6, 7, 11, 12, 13 and 20: a product line's display on its screen.</summary>
+    /// <summary>A product line's display on its screen.</summary>
     public class DisplayTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 1 to 5: start-up, the ways into the menu, and the menu itself.</summary>
+    /// <summary>Start-up, the ways into the menu, and the menu itself.</summary>
     public class MenuTests
     {
         static bool Hovered(int gamme) => Kiosk.Find<FlowerInteraction>("Flower" + (gamme + 1)).Hover;

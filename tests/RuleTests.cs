@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The rules that the jobs rest on: loading, subtitles, colours, image headers, the layout's
+    /// <summary>The rules that the program rests on: loading, subtitles, colours, image headers, the layout's
     /// grids, the line pool and the languages.</summary>
     public class RuleTests
     {

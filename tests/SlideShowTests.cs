@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 8, 9, 10 and 17: slideshows of images, videos and 360 views.</summary>
+    /// <summary>Slideshows of images, videos and 360 views.</summary>
     public class SlideShowTests
     {
         static Kiosk OpenContent(int theme, string content)

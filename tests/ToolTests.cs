@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 14, 15, 16, 18 and 19: the debugging and developer tools, handles and timers.</summary>
+    /// <summary>The debugging and developer tools, handles and timers.</summary>
     public class ToolTests
     {
         [Fact]
